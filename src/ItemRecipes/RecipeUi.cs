@@ -38,7 +38,7 @@ internal static class RecipeUi
     }
 
     // A small image button with a tooltip; transparent when no sprite is given.
-    internal static Button IconButton(Transform parent, string name, Sprite sprite)
+    internal static Button IconButton(Transform parent, string name, Sprite sprite = null)
     {
         var obj = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button), typeof(TooltipTrigger));
         obj.transform.SetParent(parent, false);
