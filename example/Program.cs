@@ -48,12 +48,7 @@ ShowPanel();
 Host.Press(Key.Escape);
 
 Say("Press C on the flour, click the Bread row, pin it and close the panel:");
-Host.Aim("Flour");
-Host.Press(Key.C);
-Host.Click(Host.Rows[1].button);
-Host.Click(Host.PinButton);
-Host.Press(Key.Escape);
-Host.Frames(5);
+TogglePin(1);
 ShowHud();
 ShowConfig();
 Say("A full package of milk comes into the inventory:");
@@ -73,19 +68,11 @@ Say("The save is loaded again:");
 Host.LoadGame();
 ShowHud();
 Say("Unpin the Bread recipe:");
-Host.Aim("Flour");
-Host.Press(Key.C);
-Host.Click(Host.Rows[1].button);
-Console.WriteLine($"  pin button: {Host.PinButton.GetComponent<TooltipTrigger>().content}");
-Host.Click(Host.PinButton);
-Host.Press(Key.Escape);
-Host.Frames(5);
+TogglePin(1);
 ShowHud();
 ShowConfig();
 Say("Pin the Flour recipe for the next start:");
-Host.Press(Key.C);
-Host.Click(Host.PinButton);
-Host.Press(Key.Escape);
+TogglePin(0);
 ShowConfig();
 
 foreach (string thing in new[] { "Watered dirt", "Greenhouse dirt", "Ready dirt", "Empty dirt", "Apple tree", "Chicken" })
@@ -114,6 +101,18 @@ Host.Aim("Watered dirt");
 Console.WriteLine($"  subtitle: {Host.Subtitle}");
 
 static void Say(string text) => Console.WriteLine("\n== " + text);
+
+// Opens the flour's recipes, clicks a row and its pin button, and closes the panel.
+static void TogglePin(int row)
+{
+    Host.Aim("Flour");
+    Host.Press(Key.C);
+    Host.Click(Host.Rows[row].button);
+    Console.WriteLine($"  pin button: {Host.PinButton.GetComponent<TooltipTrigger>().content}");
+    Host.Click(Host.PinButton);
+    Host.Press(Key.Escape);
+    Host.Frames(5);
+}
 
 static void ShowConfig()
 {
