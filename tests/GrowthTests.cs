@@ -39,8 +39,8 @@ public class GrowthTests
         if (change == "winter") world.Game.currentSeason = Season.Winter;
         if (change == "young") ((BlockAnimal)world.Things[thing]).isFed.Value = false;
         if (change is "young" or "old") ((BlockAnimal)world.Things[thing]).dayCounter.Value = change == "young" ? 1 : 5;
-        var unspawned = world.Place<BlockDirt>("Unspawned dirt", 30, spawned: false);
-        unspawned.currentSeed.Value = world.Items["Wheat seed"].id;
+        if (thing == "Unspawned dirt")
+            world.Place<BlockDirt>("Unspawned dirt", 30, spawned: false).currentSeed.Value = world.Items["Wheat seed"].id;
         Host.Aim(thing);
         Assert.Equal(subtitle, Host.Subtitle);
     }

@@ -12,10 +12,11 @@ public class QueryTests
     {
         World world = Game.Load();
         Assert.Contains("ItemRecipes 0.2.3 loaded.", Game.Log.ToString());
-        Assert.Contains("[Controls]\n\n## Open recipes", File.ReadAllText(Game.ConfigPath));
-        Assert.Contains("QueryKey = C\n", File.ReadAllText(Game.ConfigPath));
-        Assert.Contains("[Tracking]\n\n## Recipe pinned", File.ReadAllText(Game.ConfigPath));
-        Assert.Contains("PinnedRecipe = \n", File.ReadAllText(Game.ConfigPath));
+        string config = File.ReadAllText(Game.ConfigPath);
+        Assert.Contains("[Controls]\n\n## Open recipes", config);
+        Assert.Contains("QueryKey = C\n", config);
+        Assert.Contains("[Tracking]\n\n## Recipe pinned", config);
+        Assert.Contains("PinnedRecipe = \n", config);
         var other = new GameObject("Menu UI", typeof(UIManager));
         Host.Frames();
         Assert.Single(world.UI.GetComponentsInChildren<RecipeBrowser>());
