@@ -109,8 +109,8 @@ namespace ItemRecipes
                     var seed = GrowthInfo.Seed(dirt);
                     if ((object)seed != null) return seed.productSO;
                 }
-                if (interactable is BlockTree tree && tree.blockSO is TreeSO tNative)
-                    return tNative.productSO;
+                if (interactable is BlockTree tree && tree.blockSO is TreeSO treeSO)
+                    return treeSO.productSO;
                 if (interactable is Item worldItem && worldItem.itemSO)
                     return worldItem.itemSO;
                 if (interactable is Purchasable purchasable && purchasable.itemSO)

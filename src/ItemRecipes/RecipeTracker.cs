@@ -224,8 +224,8 @@ internal sealed class RecipeTracker
             if (obstacle == null || !obstacle.activeInHierarchy || obstacle.transform is not RectTransform r) continue;
             var corners = new Vector3[4]; r.GetWorldCorners(corners);
             var min = root.InverseTransformPoint(corners[0]); var max = root.InverseTransformPoint(corners[2]);
-            bool verticalBottomLeft = max.y - min.y < root.rect.height * 0.4f;
-            if (verticalBottomLeft && max.x > root.rect.xMax - width - 24 && min.y > root.rect.center.y) top = Mathf.Max(top, root.rect.yMax - min.y + 16);
+            bool shortPanel = max.y - min.y < root.rect.height * 0.4f;
+            if (shortPanel && max.x > root.rect.xMax - width - 24 && min.y > root.rect.center.y) top = Mathf.Max(top, root.rect.yMax - min.y + 16);
         }
         hud.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
         hud.anchoredPosition = new Vector2(-24, -top);
