@@ -107,7 +107,7 @@ namespace ItemRecipes
                 if (interactable is BlockDirt dirt)
                 {
                     var seed = GrowthInfo.Seed(dirt);
-                    if ((object)seed != null) return seed.productSO;
+                    if (seed != null) return seed.productSO;
                 }
                 if (interactable is BlockTree tree && tree.blockSO is TreeSO treeSO)
                     return treeSO.productSO;
@@ -227,7 +227,7 @@ namespace ItemRecipes
             Panel top = ui.panels.LastOrDefault(p => p.closeInputEnabled && p.gameObject.activeInHierarchy);
             if (top?.gameObject != ui.panelRecipes) return false;
             var page = history.Pop();
-            Open(page.Item1, page.Item2, page.Item3);
+            Open(page.Item, page.Recipe, page.Scroll);
             return true;
         }
         private IEnumerator RestoreScroll(ItemSO item, float[] positions)
