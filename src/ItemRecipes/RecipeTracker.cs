@@ -52,7 +52,7 @@ internal sealed class RecipeTracker
             summary = RecipeUi.CreateText(ui.textRecipeOutput, ui.textRecipeOutput.transform,
                 "CraftableCount", ui.textRecipeOutput.fontSize * 0.65f);
             var rect = summary.rectTransform;
-            rect.anchorMin = new Vector2(0, 0); rect.anchorMax = new Vector2(1, 0);
+            rect.anchorMin = Vector2.zero; rect.anchorMax = new Vector2(1, 0);
             rect.pivot = new Vector2(0.5f, 1); rect.sizeDelta = new Vector2(0, 24);
             rect.anchoredPosition = new Vector2(0, -2);
             summary.alignment = TMPro.TextAlignmentOptions.Top;
@@ -61,7 +61,7 @@ internal sealed class RecipeTracker
         {
             pinButton = RecipeUi.IconButton(ui.imageRecipeOutput.transform, "PinRecipe", ui.spriteTask);
             var rect = (RectTransform)pinButton.transform;
-            rect.anchorMax = rect.anchorMin = new Vector2(1, 1);
+            rect.anchorMax = rect.anchorMin = Vector2.one;
             rect.anchoredPosition = new Vector2(20, 10);
         }
         summary.gameObject.SetActive(true); pinButton.gameObject.SetActive(true);
